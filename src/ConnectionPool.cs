@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Collections;
+using System.Threading;
+
+namespace Brivetor.NetSign.Agent
+{
+    /// <summary>
+    /// Process-wide pool of TCP sockets shared by every caller; all state is static, so there is
+    /// one pool per application domain.
+    /// </summary>
+    public class ConnectionPool
+    {
+        /// <summary>
+        /// Created lazily on the first getConnection and reset to null by clear.
+        /// </summary>
+        internal static Queue socketPool = null;
+        /// <summary>
+        /// Number of sockets currently opened by this pool, whether pooled or handed out; it rises
+        /// only on a successful connect and falls only in forceClose.
+        /// </summary>
+        private static int count = 0;
+        private static int maxConnections = 50;
+        private static Object sync = new Object();
+
+        /// <summary>
+        /// Drops the queued sockets without closing them and resets the counter, so sockets already
+        /// handed out are no longer counted.
+        /// </summary>
+        public static void clear()
+        {
+            if (socketPool != null)
+            {
+                socketPool.Clear();
+                socketPool = null;
+            }
+            count = 0;
+        }
+
+        internal static void SetMaxConnections(int maxConnections)
+        {
+            ConnectionPool.maxConnections = maxConnections;
+        }
+
+        /// <summary>
+        /// Opens a new socket; the caller is expected to hold the sync lock, since count is changed
+        /// without its own locking.
+        /// </summary>
+        internal static Socket getNewConnection(String strIP, int iPort)
+        {
+            Socket conn = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            conn.NoDelay = true;
+            // Linger enabled with a zero timeout makes Close reset the connection at once instead
+            // of waiting for unsent data.
+            LingerOption linger = new LingerOption(true, 0);
+            conn.LingerState = linger;
+            // Send and receive each time out after 600000 ms, that is 10 minutes.
+            conn.SendTimeout = 600000;
+            conn.ReceiveTimeout = 600000;
+            try
+            {
+                conn.Connect(strIP, iPort);
+                count++;
+            }
+            catch (Exception e)
+            {
+                // The original exception type is lost; only its message is kept in the text.
+                throw new NetSignAgentException("Cann't connect to Server " + e.Message + " ip:" + strIP + " port:" + iPort);
+            }
+            return conn;
+        }
+
+        /// <summary>
+        /// Returns a pooled socket if one is queued, otherwise opens a new one while under the
+        /// limit.
+        /// </summary>
+        internal static Socket getConnection(String strIP, int iPort)
+        {
+            lock (sync)
+            {
+                if (socketPool == null)
+                {
+                    socketPool = Queue.Synchronized(new Queue());
+                    count = 0;
+                }
+                Socket conn = null;
+                // At the limit with nothing queued, the thread waits once and then returns null
+                // instead of retrying, so callers must handle a null socket.
+                if (count >= maxConnections && socketPool.Count == 0)
+                {
+                    Monitor.Wait(sync);
+                }
+                else if (socketPool.Count > 0)
+                {
+                    try
+                    {
+                        // A failed dequeue leaves conn null and is swallowed.
+                        conn = (Socket)socketPool.Dequeue();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                else
+                {
+                    conn = getNewConnection(strIP, iPort);
+                }
+                return conn;
+            }
+        }
+
+        /// <summary>
+        /// Returns a socket to the pool and wakes waiting threads; it is closed instead once more
+        /// sockets exist than the limit, for example after SetMaxConnections lowers it.
+        /// </summary>
+        internal static void close(Socket conn)
+        {
+            lock (sync)
+            {
+                if (count <= maxConnections)
+                {
+                    socketPool.Enqueue(conn);
+                    Monitor.PulseAll(sync);
+                }
+                else
+                {
+                    forceClose(conn);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Decrements the counter before closing, so the slot is freed even if Close throws.
+        /// </summary>
+        internal static void forceClose(Socket conn)
+        {
+            try
+            {
+                count--;
+                conn.Close();
+                // PulseAll is only legal while holding sync; outside close the resulting exception
+                // is swallowed by the catch below.
+                Monitor.PulseAll(sync);
+            }
+            catch (Exception)
+            {
+                //ignore
+            }
+        }
+    }
+}
