@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.Pkcs;
@@ -159,7 +158,6 @@ namespace Brivetor.NetSign.Agent.Tests
             int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            ConnectionPool.clear();
             NetSignAgent.Initialize(ConnectionParameter.GetInstance("127.0.0.1", closedPort));
 
             Assert.Throws<NetSignAgentException>(() =>

@@ -25,7 +25,7 @@ namespace Brivetor.NetSign.Agent.Tests
         // The file length counts the name-length field, the name and the content.
         private static String FileItem(String name, String content)
         {
-            return (8 + name.Length + content.Length).ToString("00000000") + Item(name) + content;
+            return (8 + Encoding.Default.GetByteCount(name + content)).ToString("00000000") + Item(name) + content;
         }
 
         private static byte[] Bytes(String s)
