@@ -56,12 +56,12 @@ namespace Brivetor.NetSign.Agent
 
         internal static double Date2JavaTime(DateTime dt)
         {
-            return dt.AddMilliseconds(((double)-JAVA_TIME.Millisecond)).Millisecond;
+            return (dt - JAVA_TIME).TotalMilliseconds;
         }
 
         internal static double JavaTime2MSTime(String javaTime)
         {
-            return JAVA_TIME.Millisecond + Convert.ToDouble(javaTime);
+            return TimeSpan.FromTicks(JAVA_TIME.Ticks).TotalMilliseconds + Convert.ToDouble(javaTime);
         }
 
         /// <summary>
