@@ -39,30 +39,34 @@ namespace Brivetor.NetSign.Agent
 			LingerOption lingerOption = new LingerOption(true, 0);
 			//设置套接字的延迟关闭选项。
 			s.LingerState = lingerOption;
-			s.Connect(remoteEP);
+			try {
+				s.Connect(remoteEP);
 
-			//将数据打成字节数组
-			byte[] data = ByteRotator.generateData(req);
-			int dataLen = data.Length;
-			byte[] len = Int2bytes(dataLen);
-			MemoryStream bos = new MemoryStream();
-			// Frame: one type byte, a 12-digit decimal body length, then the body.
-			bos.WriteByte(2);
-			bos.Write(len, 0, 12);
-			bos.Write(data, 0, dataLen);
-			s.Send(bos.ToArray());
+				//将数据打成字节数组
+				byte[] data = ByteRotator.generateData(req);
+				int dataLen = data.Length;
+				byte[] len = Int2bytes(dataLen);
+				MemoryStream bos = new MemoryStream();
+				// Frame: one type byte, a 12-digit decimal body length, then the body.
+				bos.WriteByte(2);
+				bos.Write(len, 0, 12);
+				bos.Write(data, 0, dataLen);
+				s.Send(bos.ToArray());
 
-			//接收
-			byte[] tmpsecType = new byte[1];
-			// The reply's leading type byte is read and ignored; only its 12-digit length drives
-			// the body read.
-			s.Receive(tmpsecType);
-			byte[] tmpreceiveLen = new byte[12];
-			s.Receive(tmpreceiveLen);
-			int receiveLen = Bytes2int(tmpreceiveLen);
-			byte[] receivabyte = new byte[receiveLen];         
-			s.Receive(receivabyte);
-			return ByteRotator.genMsg(receivabyte);
+				//接收
+				BinaryReader reader = new BinaryReader(new NetworkStream(s));
+				byte[] tmpsecType = new byte[1];
+				// The reply's leading type byte is read and ignored; only its 12-digit length drives
+				// the body read.
+				s.Receive(tmpsecType);
+				byte[] tmpreceiveLen = ReadBody(reader, 12);
+				int receiveLen = Bytes2int(tmpreceiveLen);
+				byte[] receivabyte = ReadBody(reader, receiveLen);
+				return ByteRotator.genMsg(receivabyte);
+			}
+			finally {
+				s.Close();
+			}
 		}
 
 		// 重发
@@ -231,10 +235,9 @@ namespace Brivetor.NetSign.Agent
 			int remaining = len;
 			while (remaining > 0) {
 				int n = reader.Read(chunk, 0, Math.Min(remaining, chunk.Length));
-				// A zero read means the peer closed the stream; stopping here avoids an endless
-				// loop.
+				// A zero read means the peer closed the stream before the declared length arrived.
 				if (n <= 0) {
-					break;
+					throw new EndOfStreamException("Stream closed after " + (len - remaining) + " of " + len + " bytes");
 				}
 				buf.Write(chunk, 0, n);
 				remaining -= n;
