@@ -131,21 +131,23 @@ namespace Brivetor.NetSign.Agent
         }
 
         /// <summary>
-        /// Decrements the counter before closing, so the slot is freed even if Close throws.
+        /// Decrements the counter before closing, so the slot is freed even if Close throws. Takes
+        /// the sync lock, so that waiting threads are woken whoever calls it.
         /// </summary>
         internal static void forceClose(Socket conn)
         {
-            try
+            lock (sync)
             {
-                count--;
-                conn.Close();
-                // PulseAll is only legal while holding sync; outside close the resulting exception
-                // is swallowed by the catch below.
-                Monitor.PulseAll(sync);
-            }
-            catch (Exception)
-            {
-                //ignore
+                try
+                {
+                    count--;
+                    conn.Close();
+                    Monitor.PulseAll(sync);
+                }
+                catch (Exception)
+                {
+                    //ignore
+                }
             }
         }
     }

@@ -52,6 +52,23 @@ namespace Brivetor.NetSign.Agent.Tests
             return cms.Certificates[0];
         }
 
+        // Signs on a thread of its own, so that it starts at once even while others block.
+        private static Task SignInThread()
+        {
+            return Task.Factory.StartNew(() => NetSignAgent.AttachedSignature(Text, Signer, "SHA256", false),
+                TaskCreationOptions.LongRunning);
+        }
+
+        // A listener on a free port that the agent is then pointed at.
+        private static TcpListener ListenAsServer(int maxConnections)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            NetSignAgent.Initialize(ConnectionParameter.GetInstance("127.0.0.1",
+                ((IPEndPoint)listener.LocalEndpoint).Port, maxConnections));
+            return listener;
+        }
+
         [Fact]
         public void AttachedSignatureVerifiesWithTextSignerAndCertificate()
         {
@@ -148,6 +165,22 @@ namespace Brivetor.NetSign.Agent.Tests
             Parallel.For(0, 8, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i =>
                 Assert.Equal(Text, NetSignAgent.AttachedVerify(Convert.ToBase64String(
                     NetSignAgent.AttachedSignature(Text, Signer, "SHA256", false).GetCryptoText()), null, false).GetPlainText()));
+        }
+
+        [Fact]
+        public async Task CallWaitingForTheOnlyConnectionWakesWhenItFails()
+        {
+            TcpListener listener = ListenAsServer(1);
+            Task first = SignInThread();
+            Socket held = await listener.AcceptSocketAsync();
+            Task second = SignInThread();
+            await Task.Delay(300);
+            listener.Stop();
+            held.Close();
+
+            Task both = Task.WhenAll(first, second).ContinueWith(t => { });
+            Assert.Same(both, await Task.WhenAny(both, Task.Delay(10000)));
+            Assert.IsType<NetSignAgentException>(second.Exception.InnerException);
         }
 
         [Fact]
