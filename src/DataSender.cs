@@ -194,9 +194,10 @@ namespace Brivetor.NetSign.Agent
 			} 
 			catch (Exception )
 			{
-				// Runs even when the socket was never obtained, so forceClose may receive null
-				// here.
-				ConnectionPool.forceClose(sSocket);
+				// A socket that was never obtained was never counted, so there is nothing to free.
+				if (sSocket != null) {
+					ConnectionPool.forceClose(sSocket);
+				}
 				sSocket = null;
 				return SandAndReceiveAgain(strIP, iPort, req);
 			} 

@@ -69,6 +69,15 @@ namespace Brivetor.NetSign.Agent.Tests
             return listener;
         }
 
+        // Passes an accepted connection through to the server; the task ends once the agent's
+        // side closes it.
+        private Task Relay(TcpClient client)
+        {
+            TcpClient server = new TcpClient("127.0.0.1", port);
+            server.GetStream().CopyToAsync(client.GetStream());
+            return client.GetStream().CopyToAsync(server.GetStream()).ContinueWith(t => server.Close());
+        }
+
         [Fact]
         public void AttachedSignatureVerifiesWithTextSignerAndCertificate()
         {
@@ -184,17 +193,23 @@ namespace Brivetor.NetSign.Agent.Tests
         }
 
         [Fact]
-        public void UnreachableServerThrowsAfterTheRetry()
+        public async Task UnreachableServerThrowsAfterTheRetryAndKeepsTheLimit()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            NetSignAgent.Initialize(ConnectionParameter.GetInstance("127.0.0.1", closedPort));
+            ListenAsServer(1).Stop();
 
             Assert.Throws<NetSignAgentException>(() =>
                 NetSignAgent.AttachedSignature(Text, Signer, "SHA256", false));
+
+            TcpListener listener = ListenAsServer(1);
+            Task calls = Task.WhenAll(SignInThread(), SignInThread());
+            TcpClient client = await listener.AcceptTcpClientAsync();
+            await Task.Delay(300);
+            bool secondConnection = listener.Pending();
+            listener.Stop();
+            _ = Relay(client);
+
+            Assert.False(secondConnection);
+            await calls;
         }
     }
 }
