@@ -25,17 +25,25 @@ namespace Brivetor.NetSign.Agent
         private static Object sync = new Object();
 
         /// <summary>
-        /// Drops the queued sockets without closing them and resets the counter, so sockets already
-        /// handed out are no longer counted.
+        /// Closes the queued sockets and resets the counter, so sockets already handed out are no
+        /// longer counted; threads waiting for a connection are woken.
         /// </summary>
         public static void clear()
         {
-            if (socketPool != null)
+            lock (sync)
             {
-                socketPool.Clear();
-                socketPool = null;
+                if (socketPool != null)
+                {
+                    foreach (Socket conn in socketPool.ToArray())
+                    {
+                        conn.Close();
+                    }
+                    socketPool.Clear();
+                    socketPool = null;
+                }
+                count = 0;
+                Monitor.PulseAll(sync);
             }
-            count = 0;
         }
 
         internal static void SetMaxConnections(int maxConnections)
@@ -112,13 +120,19 @@ namespace Brivetor.NetSign.Agent
 
         /// <summary>
         /// Returns a socket to the pool and wakes waiting threads; it is closed instead once more
-        /// sockets exist than the limit, for example after SetMaxConnections lowers it.
+        /// sockets exist than the limit, for example after SetMaxConnections lowers it, or when
+        /// clear has dropped the pool since the socket was handed out.
         /// </summary>
         internal static void close(Socket conn)
         {
             lock (sync)
             {
-                if (count <= maxConnections)
+                if (socketPool == null)
+                {
+                    // clear no longer counts it, so count is left alone.
+                    conn.Close();
+                }
+                else if (count <= maxConnections)
                 {
                     socketPool.Enqueue(conn);
                     Monitor.PulseAll(sync);

@@ -193,6 +193,20 @@ namespace Brivetor.NetSign.Agent.Tests
         }
 
         [Fact]
+        public async Task ClearDuringACallClosesTheSocketWhenItComesBack()
+        {
+            TcpListener listener = ListenAsServer(50);
+            Task call = SignInThread();
+            TcpClient client = await listener.AcceptTcpClientAsync();
+            ConnectionPool.clear();
+            Task relayed = Relay(client);
+
+            await call;
+            Assert.Same(relayed, await Task.WhenAny(relayed, Task.Delay(5000)));
+            listener.Stop();
+        }
+
+        [Fact]
         public async Task UnreachableServerThrowsAfterTheRetryAndKeepsTheLimit()
         {
             ListenAsServer(1).Stop();
