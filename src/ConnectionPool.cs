@@ -73,6 +73,7 @@ namespace Brivetor.NetSign.Agent
             }
             catch (Exception e)
             {
+                conn.Close();
                 // The original exception type is lost; only its message is kept in the text.
                 throw new NetSignAgentException("Cann't connect to Server " + e.Message + " ip:" + strIP + " port:" + iPort);
             }
