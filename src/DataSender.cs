@@ -24,7 +24,7 @@ namespace Brivetor.NetSign.Agent
 		}
 
 		// 发送并接收
-		internal NSMessageOpt SendAndReceive0(NSMessage req)
+		internal NSMessageOpt SendAndReceiveUnpooled(NSMessage req)
 		{
 			string remoteHost = "192.168.0.69";
 			int port = 40013;
@@ -55,14 +55,14 @@ namespace Brivetor.NetSign.Agent
 
 				//接收
 				BinaryReader reader = new BinaryReader(new NetworkStream(s));
-				byte[] tmpsecType = new byte[1];
+				byte[] replyType = new byte[1];
 				// The reply's leading type byte is read and ignored; only its 12-digit length drives
 				// the body read.
-				s.Receive(tmpsecType);
-				byte[] tmpreceiveLen = ReadBody(reader, 12);
-				int receiveLen = Bytes2int(tmpreceiveLen);
-				byte[] receivabyte = ReadBody(reader, receiveLen);
-				return ByteRotator.genMsg(receivabyte);
+				s.Receive(replyType);
+				byte[] receiveLenBytes = ReadBody(reader, 12);
+				int receiveLen = Bytes2int(receiveLenBytes);
+				byte[] receiveBytes = ReadBody(reader, receiveLen);
+				return ByteRotator.genMsg(receiveBytes);
 			}
 			finally {
 				s.Close();
@@ -70,12 +70,11 @@ namespace Brivetor.NetSign.Agent
 		}
 
 		// 重发
-		internal static NSMessageOpt SandAndReceiveAgain(String strIP, int iPort, NSMessage req) {
-			String ip = strIP;
+		internal static NSMessageOpt SendAndReceiveAgain(String strIP, int iPort, NSMessage req) {
 			Socket sSocket = null;
 			NSMessageOpt recv = null;
 			try {
-				sSocket = ConnectionPool.getNewConnection(ip, iPort);
+				sSocket = ConnectionPool.getNewConnection(strIP, iPort);
 
 				NetworkStream soc = new NetworkStream(sSocket);
 				BinaryReader socin = new BinaryReader(soc);
@@ -110,8 +109,7 @@ namespace Brivetor.NetSign.Agent
 				}
 
 				//进行解包
-				NSMessageOpt rec = ByteRotator.genMsg(data);
-				recv = rec;
+				recv = ByteRotator.genMsg(data);
 
 			} 
 			catch (Exception e) {
@@ -143,14 +141,13 @@ namespace Brivetor.NetSign.Agent
 		// 发送并接收
 		internal static NSMessageOpt SendAndReceive(String strIP, int iPort, NSMessage req) {
 
-			String ip = strIP;
 			Socket sSocket = null;
 			NSMessageOpt recv = null;
 			try {
 				// Polls the pool every 2 ms with no upper bound until a connection is free.
 				while ( sSocket == null )
 				{
-					sSocket = ConnectionPool.getConnection(ip, iPort);
+					sSocket = ConnectionPool.getConnection(strIP, iPort);
 					if (sSocket==null) {
 						System.Threading.Thread.Sleep(2);
 					}
@@ -188,8 +185,7 @@ namespace Brivetor.NetSign.Agent
 				}
 
 				//进行解包
-				NSMessageOpt rec = ByteRotator.genMsg(data);
-				recv = rec;
+				recv = ByteRotator.genMsg(data);
 	
 			} 
 			catch (Exception )
@@ -199,7 +195,7 @@ namespace Brivetor.NetSign.Agent
 					ConnectionPool.forceClose(sSocket);
 				}
 				sSocket = null;
-				return SandAndReceiveAgain(strIP, iPort, req);
+				return SendAndReceiveAgain(strIP, iPort, req);
 			} 
 			finally {
 				if (sSocket != null) {
@@ -251,8 +247,7 @@ namespace Brivetor.NetSign.Agent
 		{
 			string str = System.Text.Encoding.Default.GetString(bs);
 			// Throws FormatException if the 12 bytes are not decimal text.
-			int n = Convert.ToInt32(str);
-			return n;
+			return Convert.ToInt32(str);
 		}
 	}
 
