@@ -17,40 +17,40 @@ namespace Brivetor.NetSign.Agent
 	internal class ByteRotator
 	{
 		// 标记
-		protected const byte TAG_PROCESSOR = (byte)1;  // 处理器类型
-		protected const byte TAG_TYPE = (byte)2;  // 操作类型
-		protected const byte TAG_CLIENT_ID = (byte)3;  // 客户端ID
-		protected const byte TAG_RESULT = (byte)4;  // 错误码
-		protected const byte TAG_ERROR_MSG = (byte)5;  // 错误信息
-		protected const byte TAG_COMM_MODE = (byte)6;  // 包类型
-		protected const byte TAG_ZIP_MODE = (byte)7;  // 压缩类型
-		protected const byte TAG_ENC_KEY = (byte)8;  // 会话密钥密文
-		protected const byte TAG_KEY_KASH = (byte)9;  // 签名会话密钥密文的PKCS1格式的数据
-		protected const byte TAG_PLAIN_TEXT = (byte)10;  // 测试使用的原文
-		protected const byte TAG_CRYPTO_TEXT = (byte)11;  // 测试使用的密文
-		protected const byte TAG_TSA_TEXT = (byte)12;  // 带时间签名的密文
-		protected const byte TAG_USE_TSA = (byte)13;  // 是否使用时间戳
-		protected const byte TAG_CERT = (byte)14;  // 外挂证书
-		protected const byte TAG_TRANS_CERT = (byte)15;  // 是否做了可信验证
-		protected const byte TAG_ENC_CERT_DN = (byte)16;  // 解密证书DN
-		protected const byte TAG_SIGN_CERT_DN = (byte)17;  // 签名证书DN
-		protected const byte TAG_DIGEST_ALG = (byte)18;  // HASH算法
-		protected const byte TAG_SYMMETRICAL_ALG = (byte)19;  // 对称算法
+		protected const byte TAG_PROCESSOR = 1;  // 处理器类型
+		protected const byte TAG_TYPE = 2;  // 操作类型
+		protected const byte TAG_CLIENT_ID = 3;  // 客户端ID
+		protected const byte TAG_RESULT = 4;  // 错误码
+		protected const byte TAG_ERROR_MSG = 5;  // 错误信息
+		protected const byte TAG_COMM_MODE = 6;  // 包类型
+		protected const byte TAG_ZIP_MODE = 7;  // 压缩类型
+		protected const byte TAG_ENC_KEY = 8;  // 会话密钥密文
+		protected const byte TAG_KEY_HASH = 9;  // 签名会话密钥密文的PKCS1格式的数据
+		protected const byte TAG_PLAIN_TEXT = 10;  // 测试使用的原文
+		protected const byte TAG_CRYPTO_TEXT = 11;  // 测试使用的密文
+		protected const byte TAG_TSA_TEXT = 12;  // 带时间签名的密文
+		protected const byte TAG_USE_TSA = 13;  // 是否使用时间戳
+		protected const byte TAG_CERT = 14;  // 外挂证书
+		protected const byte TAG_TRANS_CERT = 15;  // 是否做了可信验证
+		protected const byte TAG_ENC_CERT_DN = 16;  // 解密证书DN
+		protected const byte TAG_SIGN_CERT_DN = 17;  // 签名证书DN
+		protected const byte TAG_DIGEST_ALG = 18;  // HASH算法
+		protected const byte TAG_SYMMETRICAL_ALG = 19;  // 对称算法
 
 		// 签名证书信息
-		protected const byte TAG_SIGN_CERT_SUBJECT = (byte)20;
-		protected const byte TAG_SIGN_CERT_SERNUMBER = (byte)21;
-		protected const byte TAG_SIGN_CERT_ISSUER_SUBJECT = (byte)22;
-		protected const byte TAG_SIGN_CERT_START_TIME = (byte)23;
-		protected const byte TAG_SIGN_CERT_END_TIME = (byte)24;
+		protected const byte TAG_SIGN_CERT_SUBJECT = 20;
+		protected const byte TAG_SIGN_CERT_SERNUMBER = 21;
+		protected const byte TAG_SIGN_CERT_ISSUER_SUBJECT = 22;
+		protected const byte TAG_SIGN_CERT_START_TIME = 23;
+		protected const byte TAG_SIGN_CERT_END_TIME = 24;
 		//加密证书信息
-		protected const byte TAG_ENC_CERT_SUBJECT = (byte)25;
-		protected const byte TAG_ENC_CERT_SERNUMBER = (byte)26;
-		protected const byte TAG_ENC_CERT_ISSUER_SUBJECT = (byte)27;
-		protected const byte TAG_ENC_CERT_START_TIME = (byte)28;
-		protected const byte TAG_ENC_CERT_END_TIME = (byte)29;
+		protected const byte TAG_ENC_CERT_SUBJECT = 25;
+		protected const byte TAG_ENC_CERT_SERNUMBER = 26;
+		protected const byte TAG_ENC_CERT_ISSUER_SUBJECT = 27;
+		protected const byte TAG_ENC_CERT_START_TIME = 28;
+		protected const byte TAG_ENC_CERT_END_TIME = 29;
 
-		protected const byte TAG_TSA_GEN_TIME = (byte)30; // TSA时间
+		protected const byte TAG_TSA_GEN_TIME = 30; // TSA时间
 
 		// 包类型
 		protected const byte CLS_PROCESSOR = (byte)'S';  // 处理器类型
@@ -111,7 +111,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 处理器类型
 			if (msg.GetProcessor() != null) {
-				String arg = (String)msg.GetProcessor();
+				String arg = msg.GetProcessor();
 				bos.WriteByte(TAG_PROCESSOR);
 				bos.WriteByte(CLS_PROCESSOR);
 				// Strings go out in the platform default code page, so the length header counts
@@ -124,7 +124,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 操作类型
 			if (msg.GetType() != null) {
-				String arg = (String)msg.GetType();
+				String arg = msg.GetType();
 				bos.WriteByte(TAG_TYPE);
 				bos.WriteByte(CLS_TYPE);
 				byte[] argBytes = Encoding.Default.GetBytes(arg);
@@ -150,7 +150,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 原文数据
 			if (msg.GetPlainText() != null) {
-				byte[] arg = (byte[])msg.GetPlainText();
+				byte[] arg = msg.GetPlainText();
 				bos.WriteByte(TAG_PLAIN_TEXT);
 				bos.WriteByte(CLS_PLAIN_TEXT);
 				int len = arg.Length;
@@ -160,7 +160,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 密文数据
 			if (msg.GetCryptoText() != null) {
-				byte[] arg = (byte[])msg.GetCryptoText();
+				byte[] arg = msg.GetCryptoText();
 				bos.WriteByte(TAG_CRYPTO_TEXT);
 				bos.WriteByte(CLS_CRYPTO_TEXT);
 				int len = arg.Length;
@@ -170,7 +170,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 带时间戳的密文数据
 			if (msg.GetTSAText() != null) {
-				byte[] arg = (byte[])msg.GetTSAText();
+				byte[] arg = msg.GetTSAText();
 				bos.WriteByte(TAG_TSA_TEXT);
 				bos.WriteByte(CLS_TSA_TEXT);
 				int len = arg.Length;
@@ -187,7 +187,7 @@ namespace Brivetor.NetSign.Agent
 	
 			//	 解密证书DN
 			if (msg.GetEncCertDN() != null) {
-				String arg = (String)msg.GetEncCertDN();
+				String arg = msg.GetEncCertDN();
 				bos.WriteByte(TAG_ENC_CERT_DN);
 				bos.WriteByte(CLS_ENC_CERT_DN);
 				byte[] argBytes = Encoding.Default.GetBytes(arg);
@@ -198,7 +198,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 签名证书DN
 			if (msg.GetSignCertDN() != null) {
-				String arg = (String)msg.GetSignCertDN();
+				String arg = msg.GetSignCertDN();
 				bos.WriteByte(TAG_SIGN_CERT_DN);
 				bos.WriteByte(CLS_SIGN_CERT_DN);
 				byte[] argBytes = Encoding.Default.GetBytes(arg);
@@ -209,7 +209,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 HASH算法
 			if (msg.GetDigestAlg() != null) {
-				String arg = (String)msg.GetDigestAlg();
+				String arg = msg.GetDigestAlg();
 				bos.WriteByte(TAG_DIGEST_ALG);
 				bos.WriteByte(CLS_DIGEST_ALG);
 				byte[] argBytes = Encoding.Default.GetBytes(arg);
@@ -220,7 +220,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 对称算法
 			if (msg.GetSymmetricalAlg() != null) {
-				String arg = (String)msg.GetSymmetricalAlg();
+				String arg = msg.GetSymmetricalAlg();
 				bos.WriteByte(TAG_SYMMETRICAL_ALG);
 				bos.WriteByte(CLS_SYMMETRICAL_ALG);
 				byte[] argBytes = Encoding.Default.GetBytes(arg);
@@ -231,7 +231,7 @@ namespace Brivetor.NetSign.Agent
 
 			//	 外挂证书
 			if (msg.GetCert() != null) {
-				byte[] arg = (byte[])msg.GetCert();
+				byte[] arg = msg.GetCert();
 				bos.WriteByte(TAG_CERT);
 				bos.WriteByte(CLS_CERT);
 				int len = arg.Length;
@@ -296,7 +296,7 @@ namespace Brivetor.NetSign.Agent
 			NSMessageOpt msg = new NSMessageOpt();
 
 			//标记
-			byte tag = (byte)0;
+			byte tag = 0;
 			// Stops while one byte is still unread, so a lone trailing byte is never taken as a
 			// tag.
 			while (bis.Position < data.Length-1)
@@ -508,7 +508,7 @@ namespace Brivetor.NetSign.Agent
 						int zipMod = bis.ReadByte();
 						// Any byte other than 1, including the end-of-stream result -1, yields
 						// false.
-						msg.SetZipMode(zipMod==1?true:false);
+						msg.SetZipMode(zipMod == 1);
 						break;
 					case TAG_PLAIN_TEXT:
 						bis.ReadByte();
@@ -553,7 +553,7 @@ namespace Brivetor.NetSign.Agent
 						bis.Read(tmpUsedTsa, 0, 12);
 						//解密出数据
 						int usedTsa = bis.ReadByte();
-						msg.SetUsedTSA(usedTsa==1?true:false);
+						msg.SetUsedTSA(usedTsa == 1);
 						break;
 					case TAG_ENC_CERT_DN:
 						//解密出长度
@@ -631,7 +631,7 @@ namespace Brivetor.NetSign.Agent
 						byte[] tmpArg = newField(bis, tmpArgLen);
 						bis.Read(tmpArg, 0, tmpArgLen);
 						break;
-				} // End switch 2
+				} // End of switch
 			} // End of while loop
 
 			return msg;
