@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections;
@@ -31,17 +30,17 @@ namespace Brivetor.NetSign.Agent
         /// <summary>
         /// 创建对象本地连接参数
         /// </summary>
-        /// <param name="cp1"></param>
-        public static void Initialize(ConnectionParameter cp1)
+        /// <param name="parameter"></param>
+        public static void Initialize(ConnectionParameter parameter)
         {
-            cp = new ConnectionParameter(cp1);
-            ConnectionPool.SetMaxConnections(cp1.getMaxConnections());
-            if (setPara == false)
+            cp = new ConnectionParameter(parameter);
+            ConnectionPool.SetMaxConnections(parameter.getMaxConnections());
+            if (!setPara)
             {
                 setPara = true;
                 try
                 {
-                    String[] config = { "ip=" + cp1.ip, "port=" + cp1.port, "maxConnections=" + cp1.getMaxConnections() };
+                    String[] config = { "ip=" + parameter.ip, "port=" + parameter.port, "maxConnections=" + parameter.getMaxConnections() };
                     // Written to the current working directory; any write failure is ignored.
                     File.WriteAllLines("NetSignApi.resources", config);
                 }
@@ -58,13 +57,11 @@ namespace Brivetor.NetSign.Agent
         /// <returns>服务端返回结果</returns>
         private static NSMessageOpt execute(NSMessage req)
         {
-            NSMessageOpt res = null;
             if (req == null)
             {
                 throw new NetSignAgentException("REQUEST_IS_EMPTY");
             }
-            res = DataSender.SendAndReceive(cp.ip, cp.port, req);
-            return res;
+            return DataSender.SendAndReceive(cp.ip, cp.port, req);
         }
         /// <summary>
         /// 获取连接参数
@@ -81,15 +78,15 @@ namespace Brivetor.NetSign.Agent
         /// <param name="plainText">原文</param>
         /// <param name="subject">签名证书主题</param>
         /// <param name="digestAlg">摘要算法</param>
-        /// <param name="uSetSA">是否使用时间戳</param>
+        /// <param name="useTSA">是否使用时间戳</param>
         /// <returns>带签名证书或不带签名证书P7SignData结构</returns>
-        public static NSMessageOpt AttachedSignature(byte[] plainText, String subject, String digestAlg, Boolean uSetSA)
+        public static NSMessageOpt AttachedSignature(byte[] plainText, String subject, String digestAlg, Boolean useTSA)
         {
             NSMessage nsm = new NSMessage();
             nsm.SetType(TransUtil.REQUEST);
             nsm.SetProcessor(TransUtil.ATTACHED_SIGN);
             nsm.SetPlainText(plainText);
-            nsm.SetUsedTSA(uSetSA);
+            nsm.SetUsedTSA(useTSA);
             nsm.SetSignCertDN(subject);
             nsm.SetDigestAlg(digestAlg);
             return execute(nsm);
@@ -101,15 +98,15 @@ namespace Brivetor.NetSign.Agent
         /// <param name="plainText">原文</param>
         /// <param name="subject">签名证书主题</param>
         /// <param name="digestAlg">摘要算法</param>
-        /// <param name="uSetSA">是否使用时间戳</param>
+        /// <param name="useTSA">是否使用时间戳</param>
         /// <returns>带签名证书或不带签名证书脱离型P7SignData结构</returns>
-        public static NSMessageOpt DetachedSignature(byte[] plainText, String subject, String digestAlg, Boolean uSetSA)
+        public static NSMessageOpt DetachedSignature(byte[] plainText, String subject, String digestAlg, Boolean useTSA)
         {
             NSMessage nsm = new NSMessage();
             nsm.SetType(TransUtil.REQUEST);
             nsm.SetProcessor(TransUtil.DETACHED_SIGN);
             nsm.SetPlainText(plainText);
-            nsm.SetUsedTSA(uSetSA);
+            nsm.SetUsedTSA(useTSA);
             nsm.SetSignCertDN(subject);
             nsm.SetDigestAlg(digestAlg);
             return execute(nsm);
@@ -120,15 +117,15 @@ namespace Brivetor.NetSign.Agent
         /// </summary>
         /// <param name="plainText">原文</param>
         /// <param name="subject">签名证书主题</param>
-        /// <param name="uSetSA">是否使用时间戳</param>
+        /// <param name="useTSA">是否使用时间戳</param>
         /// <returns>RAW签名P7SignData结构</returns>
-        public static NSMessageOpt RawSignature(byte[] plainText, String subject, Boolean uSetSA)
+        public static NSMessageOpt RawSignature(byte[] plainText, String subject, Boolean useTSA)
         {
             NSMessage nsm = new NSMessage();
             nsm.SetType(TransUtil.REQUEST);
             nsm.SetProcessor(TransUtil.RAW_SIGN);
             nsm.SetPlainText(plainText);
-            nsm.SetUsedTSA(uSetSA);
+            nsm.SetUsedTSA(useTSA);
             nsm.SetSignCertDN(subject);
             return execute(nsm);
         }
@@ -158,8 +155,7 @@ namespace Brivetor.NetSign.Agent
                 nsm.SetTSAText(Convert.FromBase64String(tsaText));
             }
             nsm.SetTransCert(needCert);
-            NSMessageOpt t = execute(nsm);
-            return t;
+            return execute(nsm);
         }
 
         /// <summary>
@@ -187,8 +183,7 @@ namespace Brivetor.NetSign.Agent
                 nsm.SetTSAText(Convert.FromBase64String(tsaText));
             }
             nsm.SetTransCert(needCert);
-            NSMessageOpt t = execute(nsm);
-            return t;
+            return execute(nsm);
         }
 
         /// <summary>
@@ -216,8 +211,7 @@ namespace Brivetor.NetSign.Agent
                 nsm.SetTSAText(Convert.FromBase64String(tsaText));
             }
             nsm.SetCert(cert);
-            NSMessageOpt t = execute(nsm);
-            return t;
+            return execute(nsm);
         }
         /// <summary>
         /// RAW验签（摘要形式）
@@ -244,8 +238,7 @@ namespace Brivetor.NetSign.Agent
                 nsm.SetTSAText(Convert.FromBase64String(tsaText));
             }
             nsm.SetCert(cert);
-            NSMessageOpt t = execute(nsm);
-            return t;
+            return execute(nsm);
         }
 
         /// <summary>
@@ -350,8 +343,7 @@ namespace Brivetor.NetSign.Agent
             nsm.SetProcessor(TransUtil.DECRYPT_ENVELOPE);
             nsm.SetCryptoText(Convert.FromBase64String(encText));
             nsm.SetEncCertDN(subject);
-            NSMessageOpt t = execute(nsm);
-            return t;
+            return execute(nsm);
         }
 
         /// <summary>
@@ -367,8 +359,7 @@ namespace Brivetor.NetSign.Agent
             nsm.SetProcessor(TransUtil.DECRYPT_MS_ENVELOPE);
             nsm.SetCryptoText(Convert.FromBase64String(encText));
             nsm.SetEncCertDN(subject);
-            NSMessageOpt t = execute(nsm);
-            return t;
+            return execute(nsm);
         }
 
         /// <summary>
