@@ -198,7 +198,7 @@ namespace Brivetor.NetSign.Agent
         {
             NSMessage nsm = new NSMessage();
             nsm.SetType(TransUtil.REQUEST);
-            nsm.SetProcessor(TransUtil.RAW_Verify);
+            nsm.SetProcessor(TransUtil.RAW_VERIFY);
             nsm.SetPlainText(plainText);
             nsm.SetCryptoText(Convert.FromBase64String(signedText));
             if (tsaText == null || "".Equals(tsaText))
@@ -225,7 +225,7 @@ namespace Brivetor.NetSign.Agent
         {
             NSMessage nsm = new NSMessage();
             nsm.SetType(TransUtil.REQUEST);
-            nsm.SetProcessor(TransUtil.RAW_Verify);
+            nsm.SetProcessor(TransUtil.RAW_VERIFY);
             nsm.SetPlainText(plainText);
             nsm.SetCryptoText(signedBytes);
             if (tsaText == null || "".Equals(tsaText))

@@ -21,7 +21,7 @@ namespace Brivetor.NetSign.Agent
         public const String RESPONSE = "response";
         public const String ATTACHED_VERIFY = "AttachedVerifyProcessor";
         public const String DETACHED_VERIFY = "DetachedVerifyProcessor";
-        public const String RAW_Verify = "RAWVerifyProcessor";
+        public const String RAW_VERIFY = "RAWVerifyProcessor";
         public const String ATTACHED_SIGN = "AttachedSignProcessor";
         public const String DETACHED_SIGN = "DetachedSignProcessor";
         public const String RAW_SIGN = "RAWSignProcessor";
@@ -32,7 +32,7 @@ namespace Brivetor.NetSign.Agent
         public const String ADD_DC_SERVER = "AddNewDCServerProcessor";
         public const String ADD_SERVER = "AddNewServerProcessor";
         public const String GEN_P10_REQUEST = "GenerateP10RequestProcessor";
-        public const String Get_SYS_INFO = "GetSystemInfoProcessor";
+        public const String GET_SYS_INFO = "GetSystemInfoProcessor";
         public const String IMPORT_JKS_CERT = "ImportJKSCertProcessor";
         public const String MODIFY_DC_SERVER = "ModifyDCServerProcessor";
         public const String MODIFY_SERVER = "ModifyServerProcessor";
@@ -71,15 +71,13 @@ namespace Brivetor.NetSign.Agent
         internal static int Bytes2int(byte[] bs, int index, int count)
         {
             String temp = Encoding.Default.GetString(bs, index, count);
-            int transInt = int.Parse(temp);
-            return transInt;
+            return int.Parse(temp);
         }
 
         internal static int Bytes2int(byte[] bs)
         {
             String temp = Encoding.Default.GetString(bs);
-            int transInt = int.Parse(temp);
-            return transInt;
+            return int.Parse(temp);
         }
 
     }
