@@ -84,19 +84,19 @@ namespace Brivetor.NetSign.Agent
 
 		public static ConnectionParameter GetInstance(String ip,int port)
 		{
-			ConnectionParameter req = new ConnectionParameter();
-			req.ip = ip;
-			req.port = port;
-			return req;
+			ConnectionParameter parameter = new ConnectionParameter();
+			parameter.ip = ip;
+			parameter.port = port;
+			return parameter;
 		}
 
 		public static ConnectionParameter GetInstance(String ip,int port, int maxConnections)
 		{
-			ConnectionParameter req = new ConnectionParameter();
-			req.ip = ip;
-			req.port = port;
-			req.maxConnections = maxConnections;
-			return req;
+			ConnectionParameter parameter = new ConnectionParameter();
+			parameter.ip = ip;
+			parameter.port = port;
+			parameter.maxConnections = maxConnections;
+			return parameter;
 		}
 
 

@@ -11,7 +11,7 @@ namespace Brivetor.NetSign.Agent
     {
         private static Boolean isdebug = false;
         private static String file = "c:\\NetSignAgent.log";
-        private static System.IO.FileStream stream = null;
+        private static FileStream stream = null;
 
         internal static void debug(String msg)
         {
@@ -19,13 +19,11 @@ namespace Brivetor.NetSign.Agent
             {
                 return;
             }
-            FileStream file1;
             if (stream == null)
             {
                 if (!File.Exists(file))
                 {
-                    file1 = File.Create(file);
-                    file1.Close();
+                    File.Create(file).Close();
                 }
                 // The stream stays open for the life of the process and is never closed here.
                 stream = new FileStream(file, FileMode.Append);

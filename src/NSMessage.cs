@@ -40,9 +40,9 @@ namespace Brivetor.NetSign.Agent
             return transCert;
         }
 
-        internal void SetTransCert(bool returnCert)
+        internal void SetTransCert(bool transCert)
         {
-            this.transCert = returnCert;
+            this.transCert = transCert;
         }
 
         internal void SetUsedTSA(bool flag)
